@@ -13,7 +13,6 @@ using BrasaLia.Domain.Interfaces.Database;
 using BrasaLia.Domain.Interfaces.Database.Repository;
 using BrasaLia.Domain.Queries.Result.Parametros;
 using BrasaLia.Domain.Queries.SQL.Parametro;
-using BrasaLia.Domain.Queries.SQL.Titulo;
 using BrasaLia.Domain.Queries.SQL.Vend;
 using Dapper;
 using System;

@@ -43,15 +43,15 @@ public class TextPrintingHelper
     }
 
     /// <summary>
-    /// The title is red when sucesso is false and blue otherwise. The message ends with a newline,
+    /// The title is red when isSuccess is false and blue otherwise. The message ends with a newline,
     /// and the console colour stays white after return.
     /// </summary>
-    public static void SimplesMensagem(string titulo, string mensagem, bool sucesso = true)
+    public static void SimplesMensagem(string titulo, string mensagem, bool isSuccess = true)
     {
         Console.ResetColor();
         Console.WriteLine();
 
-        if (!sucesso)
+        if (!isSuccess)
         {
             Console.ForegroundColor = ConsoleColor.Red;
         }

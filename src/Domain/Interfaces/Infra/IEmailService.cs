@@ -12,7 +12,7 @@ namespace BrasaLia.Domain.Interfaces.Infra
     {
         bool EnviarInternoComAnexosTipoTextoHtml(string assunto, string html, List<string> destinatarios, List<MimePart>? anexos);
         bool EnviarInternoTipoTextoHtml(string assunto, string html, List<string> destinatarios);
-        bool EnviarExternoComAnexosTipoTextoHtml(string assunto, string html, List<string> destinatarios, List<MimePart>? anexos, ConfiguracoesEmailQueryResult configuracoesEmail);
-        bool EnviarExternoTipoTextoHtml(string assunto, string html, List<string> destinatarios, ConfiguracoesEmailQueryResult configuracoesEmail);
+        bool EnviarExternoComAnexosTipoTextoHtml(string assunto, string body, List<string> emails, List<MimePart>? anexos, ConfiguracoesEmailQueryResult configuracoesEmail);
+        bool EnviarExternoTipoTextoHtml(string titulo, string body, List<string> emails, ConfiguracoesEmailQueryResult configuracoesEmail);
     }
 }

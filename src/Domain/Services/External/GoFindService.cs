@@ -17,8 +17,8 @@ using BrasaLia.Domain.Interfaces.Database.Repository.External;
 using BrasaLia.Domain.Interfaces.Infra;
 using BrasaLia.Domain.Interfaces.Infrastructure.External;
 using BrasaLia.Domain.Interfaces.Services.External;
-using BrasaLia.Domain.Models.GoFind.InvoiceGoFind;
-using BrasaLia.Domain.Models.GoFind.StockGoFind;
+using static BrasaLia.Domain.Models.GoFind.InvoiceGoFind;
+using static BrasaLia.Domain.Models.GoFind.StockGoFind;
 using BrasaLia.Domain.Queries.Result.External.GoFind;
 using BrasaLia.Infrastructure.Helpers;
 using ClosedXML.Excel;
@@ -379,7 +379,7 @@ namespace BrasaLia.Domain.Services.External
                 if (!enviarDadosPessoaFisica || cpfCnpjAtivo.Length != 11)
                 {
                     // Cadastro de PJ
-                    dest = DestInvoice.FromPessoaJuridica(
+                    dest = FromPessoaJuridica(
                         cpfCnpjAtivo,
                         nfe.DEST_EMAIL?.Trim(),
                         enderDest,
@@ -391,7 +391,7 @@ namespace BrasaLia.Domain.Services.External
                 else
                 {
                     // Cadastro de PF
-                    dest = DestInvoice.FromPessoaFisica(
+                    dest = FromPessoaFisica(
                         cpfCnpjAtivo,
                         nfe.DEST_EMAIL?.Trim(),
                         enderDest,
@@ -900,7 +900,7 @@ namespace BrasaLia.Domain.Services.External
                     ProductId: gtin,
                     StoreId: cnpjFabricanteOnlyDigits,
                     Quantity: quantidade,
-                    Name: string.IsNullOrWhiteSpace(r.DESCPROD) ? null : r.DESCPROD.Trim()
+                    ProductName: string.IsNullOrWhiteSpace(r.DESCPROD) ? null : r.DESCPROD.Trim()
                 );
             })
             // filtra registros absolutamente inválidos para evitar 400:

@@ -9,7 +9,7 @@
  */
 using BrasaLia.Domain.Interfaces.Infrastructure.External;
 using BrasaLia.Infrastructure.Helpers;
-using BrasaLia.Domain.Models.GoFind.StockGoFind;
+using static BrasaLia.Domain.Models.GoFind.StockGoFind;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

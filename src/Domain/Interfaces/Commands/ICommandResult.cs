@@ -1,0 +1,9 @@
+/*
+ * Marks the outcome object that a command returns.
+ */
+namespace BrasaLia.Domain.Interfaces.Commands
+{
+    public interface ICommandResult
+    {
+    }
+}
