@@ -1,7 +1,10 @@
 /*
  * Stand-in for FastReport's simple PDF export: writes the prepared lines of a report as a real
- * PDF through PdfPig, in a standard-14 font, starting a new A4 page when one is full.
+ * PDF through PdfPig, in a standard-14 font, starting a new A4 page when one is full. That font's
+ * encoding has no accented letters, so they are written without their accents (Análise: Analise).
  */
+using System.Globalization;
+using System.Text;
 using UglyToad.PdfPig.Content;
 using UglyToad.PdfPig.Core;
 using UglyToad.PdfPig.Fonts.Standard14Fonts;
@@ -32,12 +35,20 @@ namespace FastReport.Export.PdfSimple
                     y = pagina.PageSize.Height - Margem;
                 }
 
-                pagina.AddText(linha, TamanhoFonte, new PdfPoint(Margem, y), fonte);
+                pagina.AddText(SemAcentos(linha), TamanhoFonte, new PdfPoint(Margem, y), fonte);
                 y -= Entrelinha;
             }
 
             var bytes = builder.Build();
             stream.Write(bytes, 0, bytes.Length);
+        }
+
+        private static string SemAcentos(string texto)
+        {
+            var letras = texto.Normalize(NormalizationForm.FormD)
+                .Where(c => CharUnicodeInfo.GetUnicodeCategory(c) != UnicodeCategory.NonSpacingMark)
+                .Select(c => c < 128 ? c : '?');
+            return new string(letras.ToArray());
         }
 
         public void Dispose()
