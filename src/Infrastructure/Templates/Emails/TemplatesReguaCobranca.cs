@@ -8,35 +8,24 @@ namespace BrasaLia.Infrastructure.Templates.Emails
 {
     public static class TemplatesReguaCobranca
     {
-        public static string PreVencimentoComAnexo() => Montar(
-            "Lembrete de vencimento",
-            "Lembramos que [QUANTIDADE_TITULOS] título(s) no valor total de R$ [VALOR_TITULO] vencem em [DIAS_VENCIMENTO] dia(s), em [DATA_VENCIMENTO].",
-            "Os boletos seguem em anexo.");
+        private const string AvisoPreVencimento = "Lembramos que [QUANTIDADE_TITULOS] título(s) no valor total de R$ [VALOR_TITULO] vencem em [DIAS_VENCIMENTO] dia(s), em [DATA_VENCIMENTO].";
+        private const string AvisoVencimento = "Lembramos que [QUANTIDADE_TITULOS] título(s) no valor total de R$ [VALOR_TITULO] vencem hoje, [DATA_VENCIMENTO].";
+        private const string AvisoPosVencimento = "Identificamos [QUANTIDADE_TITULOS] título(s) no valor total de R$ [VALOR_TITULO], vencido(s) em [DATA_VENCIMENTO], há [DIAS_VENCIMENTO] dia(s).";
+        private const string BoletosAnexos = "Os boletos seguem em anexo.";
+        private const string SegundaVia = "Caso precise da segunda via dos boletos, entre em contato conosco.";
+        private const string JaPago = "Se o pagamento já foi feito, desconsidere este aviso.";
 
-        public static string PreVencimentoSemAnexo() => Montar(
-            "Lembrete de vencimento",
-            "Lembramos que [QUANTIDADE_TITULOS] título(s) no valor total de R$ [VALOR_TITULO] vencem em [DIAS_VENCIMENTO] dia(s), em [DATA_VENCIMENTO].",
-            "Caso precise da segunda via dos boletos, entre em contato conosco.");
+        public static string PreVencimentoComAnexo() => Montar("Lembrete de vencimento", AvisoPreVencimento, BoletosAnexos);
 
-        public static string VencimentoComAnexo() => Montar(
-            "Título(s) vencendo hoje",
-            "Lembramos que [QUANTIDADE_TITULOS] título(s) no valor total de R$ [VALOR_TITULO] vencem hoje, [DATA_VENCIMENTO].",
-            "Os boletos seguem em anexo.");
+        public static string PreVencimentoSemAnexo() => Montar("Lembrete de vencimento", AvisoPreVencimento, SegundaVia);
 
-        public static string VencimentoSemAnexo() => Montar(
-            "Título(s) vencendo hoje",
-            "Lembramos que [QUANTIDADE_TITULOS] título(s) no valor total de R$ [VALOR_TITULO] vencem hoje, [DATA_VENCIMENTO].",
-            "Caso precise da segunda via dos boletos, entre em contato conosco.");
+        public static string VencimentoComAnexo() => Montar("Título(s) vencendo hoje", AvisoVencimento, BoletosAnexos);
 
-        public static string PosVencimentoComAnexo() => Montar(
-            "Aviso de títulos em atraso",
-            "Identificamos [QUANTIDADE_TITULOS] título(s) no valor total de R$ [VALOR_TITULO], vencido(s) em [DATA_VENCIMENTO], há [DIAS_VENCIMENTO] dia(s).",
-            "Os boletos seguem em anexo. Se o pagamento já foi feito, desconsidere este aviso.");
+        public static string VencimentoSemAnexo() => Montar("Título(s) vencendo hoje", AvisoVencimento, SegundaVia);
 
-        public static string PosVencimentoSemAnexo() => Montar(
-            "Aviso de títulos em atraso",
-            "Identificamos [QUANTIDADE_TITULOS] título(s) no valor total de R$ [VALOR_TITULO], vencido(s) em [DATA_VENCIMENTO], há [DIAS_VENCIMENTO] dia(s).",
-            "Se o pagamento já foi feito, desconsidere este aviso.");
+        public static string PosVencimentoComAnexo() => Montar("Aviso de títulos em atraso", AvisoPosVencimento, BoletosAnexos + " " + JaPago);
+
+        public static string PosVencimentoSemAnexo() => Montar("Aviso de títulos em atraso", AvisoPosVencimento, JaPago);
 
         /// <summary>
         /// Replaces every occurrence of each key with its value; a null value leaves an empty text.
