@@ -894,7 +894,7 @@ namespace BrasaLia.Domain.Services.External
                 // for a value outside the int range.
                 var quantidade = Convert.ToInt32(Math.Truncate(r.QTD));    // int truncado
 
-                // Name becomes null for a blank description, while the other three fields are
+                // ProductName becomes null for a blank description, while the other three fields are
                 // always set.
                 return new ProductStockRepositionItem(
                     ProductId: gtin,
