@@ -62,6 +62,22 @@ public class GoFindTests
     }
 
     [Fact]
+    public void Pessoa_fisica_leva_a_inscricao_estadual()
+    {
+        using var c = new Cenario();
+        Dados(c);
+        c.Parametro(497, "S");
+        c.Executar("UPDATE NOTAFI SET CLICGC = '52998224725', CLIINS = '110042490114' WHERE NOTANUM = '000840'");
+
+        Cenario.Programa("GOFIND");
+
+        var notas = JsonNode.Parse(File.ReadAllText(Assert.Single(c.Novos(GoFind), a => Path.GetFileName(a).StartsWith("invoice-"))))!.AsArray();
+        var destinatario = Assert.Single(notas)!["nfeProc"]!["NFe"]!["infNFe"]!["dest"]!;
+        Assert.Equal("52998224725", (string?)destinatario["CPF"]);
+        Assert.Equal("110042490114", (string?)destinatario["IE"]);
+    }
+
+    [Fact]
     public void Lista_de_fabricantes_com_virgula_no_fim_nao_envia()
     {
         using var c = new Cenario();

@@ -5,7 +5,7 @@ public class QuatroSalesTests
     private const string Homologacao = Cenario.Apis + "/integracao.homolog.api.4sales.example";
 
     /// <summary>The 4Sales settings and one row for each of the five exports.</summary>
-    private static void Dados(Cenario c, string habilitado = "S", string senha = "brasalia-4sales")
+    private static void Dados(Cenario c, string habilitado = "S", string senha = "brasalia-4sales", string cfopsDevolucao = "1202")
     {
         c.Empresa();
         c.Parametro(460, habilitado);
@@ -14,7 +14,7 @@ public class QuatroSalesTests
         c.Parametro(464, c.Pasta);
         c.Parametro(465, "30");
         c.Parametro(498, "1");
-        c.Parametro(505, "1202");
+        c.Parametro(505, cfopsDevolucao);
         c.Inserir("CADFAB", new { FABCOD = 707, FAB_GALLEDOR = "S" });
         c.Inserir("CADVEN", new { VENCOD = 705, VENNOME = "Vendedor Setecentos" });
         c.Inserir("VENFAB", new { VENCOD = 705, FABCOD = 707 });
@@ -56,6 +56,19 @@ public class QuatroSalesTests
         Assert.Contains($"Brasa Comercio Ltda;{Cenario.Cnpj};705;11222333000181;7891000000720;3,00;45,90;{DateTime.Today.AddDays(-2):dd/MM/yyyy};740;5102", movimento);
         Assert.Contains($"Brasa Comercio Ltda;{Cenario.Cnpj};0;99888777000166;7891000000720;1,00;15,30;{DateTime.Today.AddDays(-1):dd/MM/yyyy};555;1202", movimento);
         Assert.Contains("Envio de arquivo Galledor bem-sucedido", Log(c));
+    }
+
+    [Fact]
+    public void Cfops_de_devolucao_sem_codigo_enviam_o_movimento_so_com_vendas()
+    {
+        using var c = new Cenario();
+        Dados(c, cfopsDevolucao: "N");
+
+        Cenario.Programa("4SALES-GALLEDOR");
+
+        var movimento = File.ReadAllLines(Assert.Single(c.Novos(Homologacao), e => e.Contains("movimento_")));
+        Assert.Contains(movimento, l => l.EndsWith(";740;5102"));
+        Assert.DoesNotContain(movimento, l => l.EndsWith(";555;1202"));
     }
 
     [Fact]

@@ -6,7 +6,7 @@ public class ReguaCobrancaTests
 {
     private sealed record Registro(string FD_TIPO_DE_ENVIO, string FD_STATUS, int FD_QTD_DE_TENTATIVAS, string? FD_MENSAGEM_LOG, DateTime? FD_DATA_ENVIO);
 
-    private const string Email = "financeiro@cliente.test";
+    private const string Email = "financeiro@cliente.example";
 
     /// <summary>The reminder settings, a client and one unpaid title due in <paramref name="dias"/> days.</summary>
     private static void Titulo(Cenario c, int dias, string email = Email, bool comBoleto = true, bool semAnexo = false)

@@ -1,3 +1,4 @@
+using System.Text.Json.Nodes;
 using MimeKit;
 using UglyToad.PdfPig;
 
@@ -76,5 +77,12 @@ public class SaldoEstoqueLotesTests
         Assert.Contains(assuntos, a => a.Contains("Divergências: Estoque x Lote"));
         Assert.Contains(assuntos, a => a.StartsWith("[NFC-e 5+]"));
         Assert.Contains("Nenhum argumento foi informado", r.Saida);
+        var relatorios = c.Novos(Cenario.Apis + "/control-api.example").Select(a => JsonNode.Parse(File.ReadAllText(a))!).ToList();
+        Assert.Equal(2, relatorios.Count);
+        foreach (var relatorio in relatorios)
+        {
+            Assert.EndsWith("Z", (string?)relatorio["iniciadoEmUtc"]);
+            Assert.EndsWith("Z", (string?)relatorio["finalizadoEmUtc"]);
+        }
     }
 }

@@ -76,9 +76,7 @@ namespace BrasaLia.Domain.Helpers
 						};
 						Anexo.ContentDisposition = new ContentDisposition(ContentDisposition.Attachment);
 						Anexo.ContentTransferEncoding = ContentEncoding.Base64;
-						// The name is the last 14 characters of the path, so a path shorter than
-						// 14 characters throws ArgumentOutOfRangeException.
-						Anexo.FileName = file.Substring(file.Length - 14);//obtendo o nome do arquivo do final
+						Anexo.FileName = Path.GetFileName(file);//obtendo o nome do arquivo do final
 						listaRetorno.Add(Anexo);
 					}
 				}

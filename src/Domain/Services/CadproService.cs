@@ -85,7 +85,7 @@ namespace BrasaLia.Domain.Services
             // The "N" format gives 32 hex digits with no hyphens. The same id appears in the email
             // subject, the logs and the summary, so one run can be traced across all three.
             var correlationId = Guid.NewGuid().ToString("N");
-            var startedAtUtc = DateTime.Now;
+            var startedAtUtc = DateTime.UtcNow;
 
             // Every exit path overwrites this before the finally block reads it. The initial value
             // only stands if nothing else assigns it.
@@ -265,7 +265,7 @@ namespace BrasaLia.Domain.Services
             {
                 // This block runs after every return in the try and after each catch, so status,
                 // resumo, erro and stack already hold their final values.
-                var finalizedAtUtc = DateTime.Now;
+                var finalizedAtUtc = DateTime.UtcNow;
 
                 // Empty metadata becomes the placeholder text. erro and stack stay null unless the
                 // general catch ran.

@@ -79,7 +79,7 @@ namespace BrasaLia.Domain.Services
         {
             // Added to every summary string so a report can be matched to its log entries.
             var correlationId = Guid.NewGuid().ToString("N");
-            var iniciadoEmUtc = DateTime.Now;
+            var iniciadoEmUtc = DateTime.UtcNow;
             // Identity lookups never throw: a failing or blank value is replaced by the fallback,
             // so the report is built even when the company table cannot be read.
             var empresa = SafeGet(() => _cadEmpRepository.ApelidoEmpresa(), "Não identificado");
@@ -241,7 +241,7 @@ namespace BrasaLia.Domain.Services
                 // Runs after every return and after both catch blocks, so each run produces
                 // exactly one report built from whatever status, summary and error fields were
                 // set.
-                var finalizadoEmUtc = DateTime.Now;
+                var finalizadoEmUtc = DateTime.UtcNow;
                 var payload = new DravavanControleReportExecucaoPayload
                 {
                     Cnpj = cnpj,

@@ -3,8 +3,8 @@
  * also deleting old or oversized log files. The public Log methods put an item on an unbounded
  * channel and return at once. One consumer task, started in the constructor, reads the items in
  * order and appends each as a JSON block. Every 15 minutes or more, the consumer runs cleanup
- * before it writes the next batch. DisposeAsync cancels the consumer and waits for it to end, and
- * it must be the last call on the instance.
+ * before it writes the next batch. DisposeAsync completes the queue and waits for the consumer to
+ * write what is left and end, and it must be the last call on the instance.
  */
 using Newtonsoft.Json;
 using System.Text;
@@ -77,8 +77,8 @@ public sealed class LogHelper : ILogHelper, IAsyncDisposable
             AllowSynchronousContinuations = true
         });
 
-        // The consumer runs on the thread pool until DisposeAsync cancels it or the writer is
-        // completed.
+        // The consumer runs on the thread pool until the writer is completed and the queue is
+        // empty.
         _consumerTask = Task.Run(ProcessQueueAsync);
     }
 
@@ -254,9 +254,8 @@ public sealed class LogHelper : ILogHelper, IAsyncDisposable
     public async ValueTask DisposeAsync()
     {
         // Encerra a fila e aguarda o consumidor terminar.
-        _cts.Cancel();
-        // After completion, later Log calls are dropped. Cancelling first makes the consumer stop
-        // waiting at once, and entries still in the queue may not be written.
+        // After completion, later Log calls are dropped. The consumer writes the entries still in
+        // the queue, then WaitToReadAsync returns false and it ends.
         _queue.Writer.TryComplete();
 
         try { await _consumerTask.ConfigureAwait(false); } catch { /* melhor esforço no fim */ }

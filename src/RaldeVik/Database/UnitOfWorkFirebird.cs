@@ -42,9 +42,10 @@ namespace RaldeVik.Database
         {
             if (dbTransaction != null)
             {
-                // Blocks until the asynchronous commit finishes, then clears the field so that the
-                // next CurrentTransaction begins a fresh transaction.
+                // Blocks until the asynchronous commit finishes, then disposes and clears the field
+                // so that the next CurrentTransaction begins a fresh transaction.
                 dbTransaction.CommitAsync().Wait();
+                dbTransaction.Dispose();
                 dbTransaction = null;
             }
         }
@@ -54,6 +55,7 @@ namespace RaldeVik.Database
             if (dbTransaction != null)
             {
                 dbTransaction.RollbackAsync().Wait();
+                dbTransaction.Dispose();
                 dbTransaction = null;
             }
         }

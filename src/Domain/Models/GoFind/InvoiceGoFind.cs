@@ -119,5 +119,5 @@ public class InvoiceGoFind
     /// </summary>
     public static DestInvoice FromPessoaFisica(
         string cpf, string email, EndDestInvoice enderDest, string ie, string xNome, string xFant)
-        => new DestInvoice(null, cpf, email, enderDest, string.IsNullOrWhiteSpace(ie) ? ie : null, xNome, xFant);
+        => new DestInvoice(null, cpf, email, enderDest, string.IsNullOrWhiteSpace(ie) ? null : ie, xNome, xFant);
 }

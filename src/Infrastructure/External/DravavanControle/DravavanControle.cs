@@ -67,10 +67,7 @@ namespace BrasaLia.Infrastructure.External.DravavanControle
                 },
                 "BrasaLia");
 
-            if (await TrySendHttpsWithTlsFallback(jsonPayload, payload, timeoutSeconds, ct))
-                return true;
-
-            return await TrySendHttpFallback(jsonPayload, payload, timeoutSeconds, ct);
+            return await TrySendHttpsWithTlsFallback(jsonPayload, payload, timeoutSeconds, ct);
         }
 
         private async Task<bool> TrySendHttpsWithTlsFallback(
@@ -135,6 +132,7 @@ namespace BrasaLia.Infrastructure.External.DravavanControle
                                     TlsProfile = profile.Name,
                                 });
 
+                            if (tentativa >= 3) return false;
                             await Task.Delay(delayMs, ct);
                             continue;
                         }
@@ -289,7 +287,7 @@ namespace BrasaLia.Infrastructure.External.DravavanControle
 
                         if (tentativa >= 3) return false;
                     }
-                    catch (Exception ex)
+                    catch (Exception ex) when (!ct.IsCancellationRequested)
                     {
                         _log.LogErrorAsync(
                             $"Controle | Exceção não tratada no envio (HTTPS)",
@@ -459,7 +457,7 @@ namespace BrasaLia.Infrastructure.External.DravavanControle
 
                     if (tentativa >= 2) return false;
                 }
-                catch (Exception ex)
+                catch (Exception ex) when (!ct.IsCancellationRequested)
                 {
                     _log.LogErrorAsync(
                         $"Controle | Exceção não tratada no envio (HTTP fallback)",

@@ -194,11 +194,11 @@ namespace BrasaLia.Infrastructure.External.GoFind
                             return false;
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception ex) when (!ct.IsCancellationRequested)
                     {
-                        // Any exception not taken by the timeout filter lands here. Like the block
-                        // above, it acts only on the third attempt and otherwise lets the loop
-                        // post again.
+                        // Any other exception, except a caller's cancellation, lands here. Like the
+                        // block above, it acts only on the third attempt and otherwise lets the
+                        // loop post again.
                         if (tentativa >= 3)
                         {
                             var logEx = JsonSerializer.Serialize(
@@ -493,10 +493,10 @@ namespace BrasaLia.Infrastructure.External.GoFind
                             return false;
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception ex) when (!ct.IsCancellationRequested)
                     {
-                        // Other exceptions, including those the timeout filter excludes, are acted
-                        // on only when tentativa has reached 3.
+                        // Other exceptions, except a caller's cancellation, are acted on only when
+                        // tentativa has reached 3.
                         if (tentativa >= 3)
                         {
                             // Same record shape as the timeout record: endpoint, attempt count,

@@ -216,10 +216,11 @@ namespace BrasaLia.Infrastructure.External._4Sales
                 var uploadResponseContent = await uploadResponse.Content.ReadAsStringAsync();
 
                 // The success status alone decides the outcome; the body is parsed only to log the
-                // returned url, which stays null if deserialization yields null.
+                // returned url, which stays null if the body is not JSON or deserializes to null.
                 if (uploadResponse.IsSuccessStatusCode)
                 {
-                    var result = JsonConvert.DeserializeObject<GalledorUploadResult>(uploadResponseContent);
+                    GalledorUploadResult? result = null;
+                    try { result = JsonConvert.DeserializeObject<GalledorUploadResult>(uploadResponseContent); } catch (JsonException) { }
 
                     await LogInfoAsync("Envio de arquivo Galledor bem-sucedido", new
                     {

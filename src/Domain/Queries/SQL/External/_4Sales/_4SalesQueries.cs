@@ -115,8 +115,10 @@ internal class _4SalesQueries
     public static string MovimentoDeEntradasGalledor(int diasParaEnvio, string listaCfopDevolucao)
     {
         // Null becomes empty text, and then everything except digits, commas, periods and spaces
-        // is removed, so '2202, 1202;x' becomes '2202, 1202' before it is placed inside IN ().
+        // is removed, so '2202, 1202;x' becomes '2202, 1202' before it is placed inside IN (). A
+        // list left with no code becomes NULL, which matches no row.
         listaCfopDevolucao = Regex.Replace(listaCfopDevolucao ?? string.Empty, "[^0-9,. ]", string.Empty);
+        if (string.IsNullOrWhiteSpace(listaCfopDevolucao)) listaCfopDevolucao = "NULL";
 
         // VENCOD is a constant 0 so the rows line up column for column with
         // MovimentoDeVendasGalledor. A null COMOBS is treated as 'BS' and so left out, because only
