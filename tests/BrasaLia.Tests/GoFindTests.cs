@@ -27,6 +27,13 @@ public class GoFindTests
         c.Inserir("NOTAPRO", new { NOTANUM = "000840", NOTASEQ = 1, PROCOD = 820, PROREF = "GF820", PRONOME = "Pastilha de Freio", PROCLASS = "87083090", PROUNID = "UN", PROQTD = 4m, PROVALOR = 25.5m, VL_TOTAL_ITEM = 102m, NATOPE = 5102 });
     }
 
+    /// <summary>The single invoice (infNFe) of the one invoice batch that GoFind received.</summary>
+    private static JsonNode NotaEnviada(Cenario c)
+    {
+        var notas = JsonNode.Parse(File.ReadAllText(Assert.Single(c.Novos(GoFind), a => Path.GetFileName(a).StartsWith("invoice-"))))!.AsArray();
+        return Assert.Single(notas)!["nfeProc"]!["NFe"]!["infNFe"]!;
+    }
+
     private static string Log(Cenario c) => File.ReadAllText(Path.Combine(c.Pasta, $"GoFind&Invoice-logs-{DateTime.Now:yyyy-MM-dd}.txt"));
 
     [Fact]
@@ -38,8 +45,7 @@ public class GoFindTests
         var r = Cenario.Programa("GOFIND");
 
         Assert.Equal(0, r.Codigo);
-        var notas = JsonNode.Parse(File.ReadAllText(Assert.Single(c.Novos(GoFind), a => Path.GetFileName(a).StartsWith("invoice-"))))!.AsArray();
-        var nota = Assert.Single(notas)!["nfeProc"]!["NFe"]!["infNFe"]!;
+        var nota = NotaEnviada(c);
         Assert.Equal("840", (string?)nota["ide"]!["nNF"]);
         Assert.Equal(Cenario.Cnpj, (string?)nota["emit"]!["CNPJ"]);
         Assert.Equal("11222333000181", (string?)nota["dest"]!["CNPJ"]);
@@ -71,8 +77,7 @@ public class GoFindTests
 
         Cenario.Programa("GOFIND");
 
-        var notas = JsonNode.Parse(File.ReadAllText(Assert.Single(c.Novos(GoFind), a => Path.GetFileName(a).StartsWith("invoice-"))))!.AsArray();
-        var destinatario = Assert.Single(notas)!["nfeProc"]!["NFe"]!["infNFe"]!["dest"]!;
+        var destinatario = NotaEnviada(c)["dest"]!;
         Assert.Equal("52998224725", (string?)destinatario["CPF"]);
         Assert.Equal("110042490114", (string?)destinatario["IE"]);
     }
