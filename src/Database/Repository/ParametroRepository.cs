@@ -173,11 +173,11 @@ namespace BrasaLia.Database.Repository
             _connection.Execute(ParametroQueries.AtualizaDataUltimoEnvioIntegracaoGoFind(), new { DataUltimoEnvio = dataUltimoEnvio }, transaction: _uow.CurrentTransaction());
         }
 
-        public string FabrincatesParaEnvioIntegracaoGoFind()
+        public string FabricantesParaEnvioIntegracaoGoFind()
         {
             // Returned raw; GoFindRepository.ParseFabricantesTexto splits such a list on commas,
             // semicolons, pipes and spaces.
-            string result = _connection.QueryFirstOrDefault<string>(ParametroQueries.FabrincatesParaEnvioIntegracaoGoFind(), transaction: _uow.CurrentTransaction());
+            string result = _connection.QueryFirstOrDefault<string>(ParametroQueries.FabricantesParaEnvioIntegracaoGoFind(), transaction: _uow.CurrentTransaction());
             return result;
         }
 

@@ -4,7 +4,7 @@
  * attribute and parameter names from the property names. Both builders append comma-terminated
  * items and then drop the last comma.
  */
-using BrasaLia.Domain.Atributes;
+using BrasaLia.Domain.Attributes;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Reflection;
 using System.Text;

@@ -1,6 +1,6 @@
 /*
  * Define the immutable records that map one-to-one onto the invoice JSON exchanged with GoFind.
- * The root Inovice nests ide (emission and exit timestamps, number and series), emit (the issuer
+ * The root Invoice nests ide (emission and exit timestamps, number and series), emit (the issuer
  * and its address), dest (the recipient), entrega (a delivery address, reusing the recipient's
  * address shape) and det (a list of items, each wrapping a prod). Every key is fixed by
  * JsonPropertyName, so renaming a C# member leaves the wire format unchanged. Quantities, unit
@@ -23,7 +23,7 @@ namespace BrasaLia.Domain.Models.GoFind;
 public class InvoiceGoFind
 {
     // ——— Invoice (raiz) ———
-    public sealed record Inovice(
+    public sealed record Invoice(
         [property: JsonPropertyName("Id"), JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
         string Id,
         [property: JsonPropertyName("ide")] IdeInvoice Ide,

@@ -70,9 +70,9 @@ namespace BrasaLia.Domain.Services.External
         /// Stores the dependencies exactly as given, with no null checks, so a null argument
         /// surfaces only when the corresponding member is first used.
         /// </summary>
-        public GoFindService(IGoFindRepository goFindRepositorory, IParametroRepository parametroRepository, IGoFind goFind, IUnitOfWorkFirebird uowFirebird, IFileHelper fileHelper)
+        public GoFindService(IGoFindRepository goFindRepository, IParametroRepository parametroRepository, IGoFind goFind, IUnitOfWorkFirebird uowFirebird, IFileHelper fileHelper)
         {
-            _goFindRepository = goFindRepositorory;
+            _goFindRepository = goFindRepository;
             _parametroRepository = parametroRepository;
             _goFind = goFind;
             _uowFirebird = uowFirebird;
@@ -173,7 +173,7 @@ namespace BrasaLia.Domain.Services.External
             }
 
             // Fabricantes que podem integrar pelo GoFind
-            var fabricantesHabilitados = _parametroRepository.FabrincatesParaEnvioIntegracaoGoFind();
+            var fabricantesHabilitados = _parametroRepository.FabricantesParaEnvioIntegracaoGoFind();
 
             // 4) Validar fabricantes habilitados: não pode ser nulo/espacos,
             //    não pode terminar com vírgula e deve conter somente dígitos e vírgulas.
@@ -305,7 +305,7 @@ namespace BrasaLia.Domain.Services.External
             }
 
             // Lista que será enviada na requisição
-            var invoices = new List<Inovice>();
+            var invoices = new List<Invoice>();
             // Filled in the same loop as invoices and appended only together with it, so position
             // i of both lists always describes the same invoice, which the batch loop relies on.
             var envelopes = new List<Envelope>();
@@ -499,7 +499,7 @@ namespace BrasaLia.Domain.Services.External
                 }
 
                 // Modelo da nota fiscal para envio à GoFind
-                var invoice = new Inovice(
+                var invoice = new Invoice(
                     Id: id,
                     Ide: ide,
                     Emit: emit,
@@ -780,7 +780,7 @@ namespace BrasaLia.Domain.Services.External
             }
 
             // Fabricantes que podem integrar pelo GoFind (usa a mesma lista do parâmetro 323)
-            var fabricantesHabilitados = _parametroRepository.FabrincatesParaEnvioIntegracaoGoFind();
+            var fabricantesHabilitados = _parametroRepository.FabricantesParaEnvioIntegracaoGoFind();
 
             // Validar fabricantes habilitados: não pode ser nulo/espaços,
             // não pode terminar com vírgula e deve conter somente dígitos e vírgulas.
@@ -1051,7 +1051,7 @@ namespace BrasaLia.Domain.Services.External
         // ====================== MÉTODO PÚBLICO: XLSX (NFe + Produtos) ======================
         public async Task ExportarXlsxNFeEProdutosGoFindAsync(
             string baseDir,
-            List<Inovice> invoices)
+            List<Invoice> invoices)
         {
             // Cede a execução antes de gerar o arquivo.
             await Task.Yield();

@@ -32,7 +32,7 @@ namespace BrasaLia.Domain.Interfaces.Database.Repository
         /// </summary>
         DateTime DataUltimoEnvioIntegracaoGoFind();
         void AtualizaDataUltimoEnvioIntegracaoGoFind(string dataUltimoEnvio);
-        string FabrincatesParaEnvioIntegracaoGoFind();
+        string FabricantesParaEnvioIntegracaoGoFind();
         bool PermiteEnvioValoresReferenteItemNotaFiscalGoFind();
         bool PermiteEnvioDeDadosDePessoaFisicaParaEnvioIntegracaoGoFind();
         bool PermiteEnvioIdNFeParaGoFind();

@@ -7,7 +7,7 @@ namespace BrasaLia.Domain.Queries.SQL.Cadpro;
 internal class CadproQueries
 {
     /// <summary>
-    /// COALESCE turns a null counter into 1 on the first increment; RedifinirContador sets the same
+    /// COALESCE turns a null counter into 1 on the first increment; RedefinirContador sets the same
     /// rows back to 0.
     /// </summary>
     public static string ReenvioEstoque()
@@ -22,7 +22,7 @@ internal class CadproQueries
         return vSQL;
     }
 
-    public static string RedifinirContador()
+    public static string RedefinirContador()
     {
         const string vSQL = """
                   UPDATE CADPRO SET E9_QTD_ENVIOS_EST_FORCADO_WEB = 0

@@ -210,7 +210,7 @@ public class ParametroQueries
         return "UPDATE PARAMETRO SET M6_VALOR = @DataUltimoEnvio WHERE M6_ID = 325";
     }
 
-    public static string FabrincatesParaEnvioIntegracaoGoFind()
+    public static string FabricantesParaEnvioIntegracaoGoFind()
     {
         string vSQL = """
         SELECT COALESCE(CAST(M6_VALOR AS VARCHAR(255)), '')

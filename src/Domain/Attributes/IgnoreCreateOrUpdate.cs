@@ -1,7 +1,7 @@
 /*
  * Marks a property that GenerateFieldsEntity leaves out of generated INSERT and UPDATE statements.
  */
-namespace BrasaLia.Domain.Atributes
+namespace BrasaLia.Domain.Attributes
 {
 	public class IgnoreCreateOrUpdate : Attribute
 	{
