@@ -154,7 +154,7 @@ namespace BrasaLia.Domain.Services
                 {
                     if (stream == null)
                         throw new InvalidOperationException(
-                            "Recurso de relatório não localizado: BrasaLia.Infrastructure.Reports.AnaliseEstoqueLote.frx"
+                            $"Recurso de relatório não localizado: {ReportResourceName}"
                         );
 
                     report.Load(stream);

@@ -759,13 +759,13 @@ public class ReguaCobrancaService : IReguaCobrancaService
                     // title gets its own transaction here.
                     if (string.IsNullOrEmpty(pastaBoletos))
                     {
-                        regDb.SetMensagemLogErro("A pasta de boletos não pôde ser localizada. Por favor, verifique o caminho configurado.");
-                        TextPrintingHelper.SimplesMensagem("Erro", "A pasta de boletos não pôde ser localizada. Por favor, verifique o caminho configurado.", false);
+                        regDb.SetMensagemLogErro(ErroLocalizacaoPastaBoletos);
+                        TextPrintingHelper.SimplesMensagem("Erro", ErroLocalizacaoPastaBoletos, false);
                     }
                     else
                     {
-                        regDb.SetMensagemLogErro("Não foi possível localizar o(s) boleto(s). Verifique se os arquivos estão disponíveis no diretório correto.");
-                        TextPrintingHelper.SimplesMensagem("Erro", "Não foi possível localizar o(s) boleto(s). Verifique se os arquivos estão disponíveis no diretório correto.", false);
+                        regDb.SetMensagemLogErro(ErroLocalizacaoBoletos);
+                        TextPrintingHelper.SimplesMensagem("Erro", ErroLocalizacaoBoletos, false);
                     }
 
                     _reguaCobrancaRepository.Update(regDb, "FD_ID");
@@ -828,7 +828,7 @@ public class ReguaCobrancaService : IReguaCobrancaService
                     var regDb = _reguaCobrancaRepository.GetPorId(titulo.REGUA_COBRANCA_ID);
                     if (regDb is not null)
                     {
-                        regDb.SetMensagemLogErro("Não foi possível enviar os boletos por e-mail, pois os endereços de e-mail a seguir estão inválidos: " + emailInvalido);
+                        regDb.SetMensagemLogErro(ErroEmailInvalido + " " + emailInvalido);
                         _reguaCobrancaRepository.Update(regDb, "FD_ID");
                     }
                 }
@@ -849,7 +849,7 @@ public class ReguaCobrancaService : IReguaCobrancaService
                     var regDb = _reguaCobrancaRepository.GetPorId(titulo.REGUA_COBRANCA_ID);
                     if (regDb is not null)
                     {
-                        regDb.SetMensagemLogErro("Não foi possível enviar os boletos por e-mail, pois não existe e-mail do financeiro cadastrado no cliente.");
+                        regDb.SetMensagemLogErro(ErroSemEmail);
                         _reguaCobrancaRepository.Update(regDb, "FD_ID");
                     }
                 }
@@ -901,13 +901,13 @@ public class ReguaCobrancaService : IReguaCobrancaService
                         ? SucessoEnvioAvisoSemBoletosDetalhado(qtdTitulos)
                         : SucessoEnvioAvisoComBoletosDetalhado(qtdAnexos);
 
-                    registro.SetMensagemLogSucesso(msg + " Destinatários: " + destinatariosTexto);
+                    registro.SetMensagemLogSucesso(msg + SufixoDestinatarios + destinatariosTexto);
 
-                    TextPrintingHelper.SimplesMensagem("Régua de Cobrança", msg + " Destinatários: " + destinatariosTexto, true);
+                    TextPrintingHelper.SimplesMensagem("Régua de Cobrança", msg + SufixoDestinatarios + destinatariosTexto, true);
                 }
                 else
                 {
-                    string msgErro = "Não foi possível enviar os boletos para os seguintes e-mails: " + destinatariosTexto;
+                    string msgErro = ErroEnviarEmail + " " + destinatariosTexto;
                     registro.SetMensagemLogErro(msgErro);
                 }
 
@@ -944,7 +944,7 @@ public class ReguaCobrancaService : IReguaCobrancaService
         {
             foreach (var registro in registrosPagos)
             {
-                registro.SetMensagemLogAborto("O título foi pago, portanto o processo de envio de e-mail da régua de cobrança foi abortado.");
+                registro.SetMensagemLogAborto(AbortoTituloPago);
                 _reguaCobrancaRepository.Update(registro, "FD_ID");
             }
         }, "Erro ao confirmar títulos pagos", correlationId);

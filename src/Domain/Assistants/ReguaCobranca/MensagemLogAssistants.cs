@@ -26,12 +26,12 @@ namespace BrasaLia.Domain.Assistants.ReguaCobranca
         /// </summary>
         public static string SucessoEnvioAvisoComBoletosDetalhado(int qtdAnexos)
         {
-            return $"Aviso de cobrança enviado COM boletos em anexo com sucesso. Anexos: {qtdAnexos}. ";
+            return $"{SucessoEnvioAvisoComBoletos}{qtdAnexos}. ";
         }
 
         public static string SucessoEnvioAvisoSemBoletosDetalhado(int qtdTitulos)
         {
-            return $"Aviso de cobrança enviado SEM boletos em anexo com sucesso. Títulos: {qtdTitulos}. ";
+            return $"{SucessoEnvioAvisoSemBoletos}{qtdTitulos}. ";
         }
     }
 }
