@@ -74,8 +74,7 @@ internal class Program
             }
 
             // Dispatch executa apenas UMA operação quando argumento reconhecido
-            var token = op.ToUpperInvariant();
-            switch (token)
+            switch (normalized)
             {
                 case "SALDOESTOQUEXLOTES":
                     // When the parameter forbids the analysis, the command only prints a warning

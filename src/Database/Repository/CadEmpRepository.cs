@@ -50,9 +50,7 @@ namespace BrasaLia.Database.Repository
 		{
             // With no row, QueryFirstOrDefault<int> yields 0, so 0 means no company code was
             // found.
-            var result = _connection.QueryFirstOrDefault<int>(CadempQueries.EmpCodEmpresa(), transaction: _uow.CurrentTransaction());
-
-            return result;
+            return _connection.QueryFirstOrDefault<int>(CadempQueries.EmpCodEmpresa(), transaction: _uow.CurrentTransaction());
         }
 	}
 }

@@ -25,9 +25,7 @@ namespace BrasaLia.Database.Repository
         public IEnumerable<SaldoEstoquexLoteQueryResult> RelatorioSaldoEstoquexLote()
         {
             // Dapper's Query buffers by default, so all rows are read before the method returns.
-            var result = _connection.Query<SaldoEstoquexLoteQueryResult>(CadproQueries.RelatorioSaldoEstoquexLote(), transaction: _uow.CurrentTransaction());
-
-            return result;
+            return _connection.Query<SaldoEstoquexLoteQueryResult>(CadproQueries.RelatorioSaldoEstoquexLote(), transaction: _uow.CurrentTransaction());
         }
     }
 }

@@ -66,14 +66,12 @@ namespace BrasaLia.Database.Repository
         {
             // With an int target, Dapper returns 0 when no row matches, so a missing setting reads
             // as zero days rather than failing.
-            int result = _connection.QueryFirstOrDefault<int>(ParametroQueries.DiasParaAvisoReguaCobrancaPreVencimento(), transaction: _uow.CurrentTransaction());
-            return result;
+            return _connection.QueryFirstOrDefault<int>(ParametroQueries.DiasParaAvisoReguaCobrancaPreVencimento(), transaction: _uow.CurrentTransaction());
         }
 
         public int DiasParaAvisoReguaCobrancaPosVencimento()
         {
-            int result = _connection.QueryFirstOrDefault<int>(ParametroQueries.DiasParaAvisoReguaCobrancaPosVencimento(), transaction: _uow.CurrentTransaction());
-            return result;
+            return _connection.QueryFirstOrDefault<int>(ParametroQueries.DiasParaAvisoReguaCobrancaPosVencimento(), transaction: _uow.CurrentTransaction());
         }
 
         public bool EnviarAvisoReguaCobrancaNoVencimento()
@@ -96,44 +94,38 @@ namespace BrasaLia.Database.Repository
 
         public string UsuarioIntegracao4SalesGalledor()
         {
-            string result = _connection.QueryFirstOrDefault<string>(ParametroQueries.UsuarioIntegracao4SalesGalledor(), transaction: _uow.CurrentTransaction());
-            return result;
+            return _connection.QueryFirstOrDefault<string>(ParametroQueries.UsuarioIntegracao4SalesGalledor(), transaction: _uow.CurrentTransaction());
         }
 
         public string SenhaIntegracao4SalesGalledor()
         {
-            string result = _connection.QueryFirstOrDefault<string>(ParametroQueries.SenhaIntegracao4SalesGalledor(), transaction: _uow.CurrentTransaction());
-            return result;
+            return _connection.QueryFirstOrDefault<string>(ParametroQueries.SenhaIntegracao4SalesGalledor(), transaction: _uow.CurrentTransaction());
         }
 
         public string CaminhoLogIntegracao4SalesGalledor()
         {
-            string result = _connection.QueryFirstOrDefault<string>(ParametroQueries.CaminhoLogIntegracao4SalesGalledor(), transaction: _uow.CurrentTransaction());
-            return result;
+            return _connection.QueryFirstOrDefault<string>(ParametroQueries.CaminhoLogIntegracao4SalesGalledor(), transaction: _uow.CurrentTransaction());
         }
 
         public int NumeroDeDiasParaEnvio4SalesGalledor()
         {
             // This has the same zero default as the reminder day counts when the parameter row is
             // absent.
-            int result = _connection.QueryFirstOrDefault<int>(ParametroQueries.NumeroDeDiasParaEnvio4SalesGalledor(), transaction: _uow.CurrentTransaction());
-            return result;
+            return _connection.QueryFirstOrDefault<int>(ParametroQueries.NumeroDeDiasParaEnvio4SalesGalledor(), transaction: _uow.CurrentTransaction());
         }
 
         public int TipoDeAmbienteIntegracao4SalesGalledor()
         {
             // The environment type is returned as a raw number; what each value means is decided
             // by the caller.
-            int result = _connection.QueryFirstOrDefault<int>(ParametroQueries.TipoDeAmbienteIntegracao4SalesGalledor(), transaction: _uow.CurrentTransaction());
-            return result;
+            return _connection.QueryFirstOrDefault<int>(ParametroQueries.TipoDeAmbienteIntegracao4SalesGalledor(), transaction: _uow.CurrentTransaction());
         }
 
         public string CfopsDevolucaoTerceirosIntegracao4SalesGalledor()
         {
             // Returned as one unparsed string; any splitting into individual codes is left to the
             // caller.
-            string result = _connection.QueryFirstOrDefault<string>(ParametroQueries.CfopsDevolucaoTerceirosIntegracao4SalesGalledor(), transaction: _uow.CurrentTransaction());
-            return result;
+            return _connection.QueryFirstOrDefault<string>(ParametroQueries.CfopsDevolucaoTerceirosIntegracao4SalesGalledor(), transaction: _uow.CurrentTransaction());
         }
 
         public bool PermiteIntegracaoGoFind()
@@ -147,22 +139,19 @@ namespace BrasaLia.Database.Repository
 
         public string APIKeyIntegracaoGoFind()
         {
-            string result = _connection.QueryFirstOrDefault<string>(ParametroQueries.APIKeyIntegracaoGoFind(), transaction: _uow.CurrentTransaction());
-            return result;
+            return _connection.QueryFirstOrDefault<string>(ParametroQueries.APIKeyIntegracaoGoFind(), transaction: _uow.CurrentTransaction());
         }
 
         public string CaminhoLogIntegracaoGoFind()
         {
-            string result = _connection.QueryFirstOrDefault<string>(ParametroQueries.CaminhoLogIntegracaoGoFind(), transaction: _uow.CurrentTransaction());
-            return result;
+            return _connection.QueryFirstOrDefault<string>(ParametroQueries.CaminhoLogIntegracaoGoFind(), transaction: _uow.CurrentTransaction());
         }
 
         public DateTime DataUltimoEnvioIntegracaoGoFind()
         {
             // With no row, Dapper returns default(DateTime), that is DateTime.MinValue, and the
             // caller gets that value instead of an exception.
-            DateTime result = _connection.QueryFirstOrDefault<DateTime>(ParametroQueries.DataUltimoEnvioIntegracaoGoFind(), transaction: _uow.CurrentTransaction());
-            return result;
+            return _connection.QueryFirstOrDefault<DateTime>(ParametroQueries.DataUltimoEnvioIntegracaoGoFind(), transaction: _uow.CurrentTransaction());
         }
 
         public void AtualizaDataUltimoEnvioIntegracaoGoFind(string dataUltimoEnvio)
@@ -177,8 +166,7 @@ namespace BrasaLia.Database.Repository
         {
             // Returned raw; GoFindRepository.ParseFabricantesTexto splits such a list on commas,
             // semicolons, pipes and spaces.
-            string result = _connection.QueryFirstOrDefault<string>(ParametroQueries.FabricantesParaEnvioIntegracaoGoFind(), transaction: _uow.CurrentTransaction());
-            return result;
+            return _connection.QueryFirstOrDefault<string>(ParametroQueries.FabricantesParaEnvioIntegracaoGoFind(), transaction: _uow.CurrentTransaction());
         }
 
         public bool PermiteEnvioValoresReferenteItemNotaFiscalGoFind()

@@ -507,13 +507,11 @@ namespace BrasaLia.Infrastructure.External.DravavanControle
 
         private static IReadOnlyList<TlsProfile> BuildTlsProfiles()
         {
-            var list = new List<TlsProfile>
+            return new List<TlsProfile>
             {
                 new("TLS12", SslProtocols.Tls12),
                 new("TLS13", SslProtocols.Tls13)
             };
-
-            return list;
         }
 
         private static HttpClient CriarHttpClientHttps(int timeoutSeconds, TlsProfile profile)
@@ -616,7 +614,7 @@ namespace BrasaLia.Infrastructure.External.DravavanControle
             var postmanJson = ExportPayloadJsonForPostman(payload);
 
             _log.LogWarnAsync(
-                $"{titulo}",
+                titulo,
                 new
                 {
                     payload.Identificador,

@@ -724,11 +724,10 @@ namespace BrasaLia.Infrastructure.External.GoFind
             };
             // The client owns the handler, so disposing the client at the end of a send also
             // disposes the handler.
-            var http = new HttpClient(handler)
+            return new HttpClient(handler)
             {
                 Timeout = TimeSpan.FromSeconds(timeoutSeconds)
             };
-            return http;
         }
 
         /// <summary>

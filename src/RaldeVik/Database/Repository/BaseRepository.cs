@@ -37,8 +37,7 @@ namespace RaldeVik.Database.Repository
             // The id is written into the SQL text, and the method returns null when no row
             // matches.
             var query = $"SELECT * FROM {typeof(T).Name} WHERE {campoIdNome} = {id}";
-            var entity = _connection.QueryFirstOrDefault<T>(query, null, _uow.CurrentTransaction());
-            return entity;
+            return _connection.QueryFirstOrDefault<T>(query, null, _uow.CurrentTransaction());
         }
 
         public void Delete(string campo, int id)
