@@ -119,7 +119,7 @@ namespace BrasaLia.Infrastructure.External.DravavanControle
                                 },
                                 "BrasaLia");
 
-                            LogPayloadForPostmanIfEnabled(
+                            LogPayloadForPostman(
                                 "Controle | Payload export (Postman) - status transitório (HTTPS)",
                                 payload,
                                 jsonPayload,
@@ -174,7 +174,7 @@ namespace BrasaLia.Infrastructure.External.DravavanControle
                             },
                             "BrasaLia");
 
-                        LogPayloadForPostmanIfEnabled(
+                        LogPayloadForPostman(
                             "Controle | Payload export (Postman) - falha definitiva (HTTPS)",
                             payload,
                             jsonPayload,
@@ -206,7 +206,7 @@ namespace BrasaLia.Infrastructure.External.DravavanControle
                             },
                             "BrasaLia");
 
-                        LogPayloadForPostmanIfEnabled(
+                        LogPayloadForPostman(
                             "Controle | Payload export (Postman) - timeout (HTTPS)",
                             payload,
                             jsonPayload,
@@ -238,7 +238,7 @@ namespace BrasaLia.Infrastructure.External.DravavanControle
                             },
                             "BrasaLia");
 
-                        LogPayloadForPostmanIfEnabled(
+                        LogPayloadForPostman(
                             "Controle | Payload export (Postman) - SSL/TLS (HTTPS)",
                             payload,
                             jsonPayload,
@@ -271,7 +271,7 @@ namespace BrasaLia.Infrastructure.External.DravavanControle
                             },
                             "BrasaLia");
 
-                        LogPayloadForPostmanIfEnabled(
+                        LogPayloadForPostman(
                             "Controle | Payload export (Postman) - HttpRequestException (HTTPS)",
                             payload,
                             jsonPayload,
@@ -304,7 +304,7 @@ namespace BrasaLia.Infrastructure.External.DravavanControle
                             },
                             "BrasaLia");
 
-                        LogPayloadForPostmanIfEnabled(
+                        LogPayloadForPostman(
                             "Controle | Payload export (Postman) - exceção não tratada (HTTPS)",
                             payload,
                             jsonPayload,
@@ -381,7 +381,7 @@ namespace BrasaLia.Infrastructure.External.DravavanControle
                         },
                         "BrasaLia");
 
-                    LogPayloadForPostmanIfEnabled(
+                    LogPayloadForPostman(
                         "Controle | Payload export (Postman) - falha (HTTP fallback)",
                         payload,
                         jsonPayload,
@@ -411,7 +411,7 @@ namespace BrasaLia.Infrastructure.External.DravavanControle
                         },
                         "BrasaLia");
 
-                    LogPayloadForPostmanIfEnabled(
+                    LogPayloadForPostman(
                         "Controle | Payload export (Postman) - timeout (HTTP fallback)",
                         payload,
                         jsonPayload,
@@ -442,7 +442,7 @@ namespace BrasaLia.Infrastructure.External.DravavanControle
                         },
                         "BrasaLia");
 
-                    LogPayloadForPostmanIfEnabled(
+                    LogPayloadForPostman(
                         "Controle | Payload export (Postman) - HttpRequestException (HTTP fallback)",
                         payload,
                         jsonPayload,
@@ -473,7 +473,7 @@ namespace BrasaLia.Infrastructure.External.DravavanControle
                         },
                         "BrasaLia");
 
-                    LogPayloadForPostmanIfEnabled(
+                    LogPayloadForPostman(
                         "Controle | Payload export (Postman) - exceção não tratada (HTTP fallback)",
                         payload,
                         jsonPayload,
@@ -605,7 +605,7 @@ namespace BrasaLia.Infrastructure.External.DravavanControle
             return s.Substring(0, max) + "…(trunc)";
         }
 
-        private void LogPayloadForPostmanIfEnabled(
+        private void LogPayloadForPostman(
     string titulo,
     DravavanControleReportExecucaoPayload payload,
     string jsonPayloadToHash,
